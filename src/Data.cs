@@ -138,6 +138,14 @@ public static class DataManager
     }
 }
 
+public enum FishRarity
+{
+    Common,
+    Rare,
+    Legendary,
+    Mythical
+}
+
 public class Fish
 {
     public readonly string ID;

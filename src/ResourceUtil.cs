@@ -161,11 +161,11 @@ public static class ResourceUtil
 	/// it was.
 	/// </summary>
 	public static void SetAndSpawnOneShot(this AudioEvent audioEvent, AudioClip clip, Vector3 position,
-		float pitchMin = 1f, float pitchMax = 1f)
+		float randomStart = 1f, float randomEnd = 1f)
 	{
 		audioEvent.Clip = clip;
-		audioEvent.PitchMin = pitchMin;
-		audioEvent.PitchMax = pitchMax;
+		audioEvent.PitchMin = randomStart;
+		audioEvent.PitchMax = randomEnd;
 		audioEvent.SpawnAndPlayOneShot(position, null);
 	}
 

@@ -11,6 +11,12 @@ using UnityEngine;
 
 namespace PharloomFishing;
 
+public enum CrawState
+{
+    NotMet,
+    GaveFishingKit
+}
+
 public class SaveData
 {
     public string Version;
@@ -92,6 +98,8 @@ public class FishingLogEntry
         LargestCaught = largestCaught;
         HasSeenEntry = hasSeenEntry;
     }
+
+    public FishingLogEntry(Fish fish) : this(fish, 0, 0, 0f, false) { }
 }
 
 // ReSharper disable all InconsistentNaming
