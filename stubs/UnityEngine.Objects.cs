@@ -171,6 +171,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         /// <summary>Searches inactive children too.</summary>
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(true).FirstOrDefault();
         public T GetComponentInParent<T>()
