@@ -15,7 +15,7 @@ namespace InControl
 {
     public class PlayerAction
     {
-        public bool WasPressed { get; internal set; }
+        public bool WasPressed { get; set; }
     }
 
     public class PlayerActionSet { }
@@ -166,6 +166,18 @@ public class HeroController : MonoBehaviour
     {
         Debug.Log("Hero takes damage");
         OnTakenDamage?.Invoke();
+    }
+
+    /// <summary>The NPC or spot whose interact prompt shows: the hero stands in its trigger.</summary>
+    public NPCControlBase PromptedNpc { get; private set; }
+
+    private void Update()
+    {
+        var npc = NPCControlBase.All.FirstOrDefault(n => n && n.CanInteract && n.GetComponent<BoxCollider2D>().OverlapPoint(transform.position));
+        if (npc == PromptedNpc) return;
+        if (PromptedNpc) Debug.Log($"Prompt hidden: {PromptedNpc.InteractLabelDisplay}");
+        PromptedNpc = npc;
+        if (npc) Debug.Log($"Prompt shown: {npc.InteractLabelDisplay} ({npc.name})");
     }
 
     public void RelinquishControl() => acceptingInput = false;

@@ -45,9 +45,46 @@ public class InventoryPane : InventoryPaneBase
 public class InventoryPaneList : MonoBehaviour
 {
     public InventoryPane[] panes = Array.Empty<InventoryPane>();
+    public InventoryPane Current { get; private set; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start() { }
+
+    /// <summary>Opens the pane of that object name or display name, if it is available.</summary>
+    public void Show(string paneName)
+    {
+        var pane = panes.FirstOrDefault(p => p.name == paneName || p.displayName.ToString() == paneName);
+        if (!pane || !pane.IsAvailable)
+        {
+            Debug.Log($"Pane not available: {paneName}");
+            return;
+        }
+        foreach (var p in panes) p.gameObject.SetActive(p == pane);
+        Current = pane;
+        pane.PaneStart();
+        var manager = pane.GetComponent<InventoryItemManager>();
+        if (manager && !manager.CurrentSelected)
+            manager.SetSelected(manager.defaultSelectables.FirstOrDefault()
+                                ?? pane.GetComponentsInChildren<InventoryItemGrid>().Select(g => g.GetFirst()).FirstOrDefault(i => i));
+        Print();
+    }
+
+    /// <summary>Writes what the open pane shows: its grids' items, the selection and its texts.</summary>
+    public void Print()
+    {
+        if (!Current) return;
+        Debug.Log($"Pane: {Current.displayName} ({string.Join(", ", panes.Where(p => p.IsAvailable).Select(p => p.displayName.ToString()))})");
+        foreach (var grid in Current.GetComponentsInChildren<InventoryItemGrid>())
+        {
+            var items = grid.Items.Where(i => i.gameObject.activeInHierarchy).ToList();
+            var named = items.Select(i => i.DisplayName).Where(n => n.Length > 0).ToList();
+            Debug.Log($"  {grid.name}: [{string.Join(", ", named)}] +{items.Count - named.Count} empty");
+        }
+        var manager = Current.GetComponent<InventoryItemManager>();
+        if (manager && manager.CurrentSelected) Debug.Log($"  Selected: {manager.CurrentSelected.name}");
+        foreach (var text in Current.GetComponentsInChildren<TextMeshPro>().Where(t => t.text.Length > 0 && t.gameObject.activeInHierarchy))
+            Debug.Log($"  {text.name}: {text.text}");
+    }
 }
 
 [Serializable]
@@ -131,6 +168,7 @@ public class InventoryItemGrid : InventoryItemSelectable
         }
     }
 
+    public IReadOnlyList<InventoryItemSelectable> Items => _items;
     public InventoryItemSelectable GetFirst() => _items.FirstOrDefault();
     public InventoryItemSelectable GetLast() => _items.LastOrDefault();
 
@@ -227,7 +265,9 @@ public class SetTextMeshProGameText : MonoBehaviour
 public class DeactivateIfPlayerdataFalse : MonoBehaviour
 {
     public string boolName;
-    private void OnEnable()
+    private void Start() => Evaluate();
+
+    public void Evaluate()
     {
         if (!PlayerData.instance.GetBool(boolName)) gameObject.SetActive(false);
     }
@@ -252,10 +292,34 @@ public class GameMap : MonoBehaviour
 {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start() { }
+
+    /// <summary>Lays out the map's pins (each pin's hooks decide whether it shows) and writes them.</summary>
+    public void PrintPins()
+    {
+        foreach (var pin in GetComponentsInChildren<MapPin>(true))
+        {
+            pin.gameObject.SetActive(true);
+            foreach (var hook in pin.GetComponents<GameMapPinLayout.IEvaluateHook>()) hook.ForceEvaluate();
+            Debug.Log($"Map pin: {pin.name} in {pin.parentScene.name} at {pin.transform.localPosition}: {(pin.gameObject.activeSelf ? "shown" : "hidden")}");
+        }
+    }
 }
 
 public class InventoryMapManager : MonoBehaviour
 {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start() { }
+
+    /// <summary>Evaluates the legend's keys and writes each one with whether it shows.</summary>
+    public void PrintKeys()
+    {
+        foreach (Transform key in transform.Find("Map Key/Keys"))
+        {
+            key.gameObject.SetActive(true);
+            key.GetComponent<DeactivateIfPlayerdataFalse>()?.Evaluate();
+            foreach (var hook in key.GetComponents<GameMapPinLayout.IEvaluateHook>()) hook.ForceEvaluate();
+            var text = key.GetComponentInChildren<SetTextMeshProGameText>();
+            Debug.Log($"Map key: {(text ? text.Text.ToString() : key.name)}: {(key.gameObject.activeSelf ? "shown" : "hidden")}");
+        }
+    }
 }
