@@ -23,6 +23,7 @@ public class PharloomFishing : BaseUnityPlugin
 
     /// <summary>The mod's texts in the language in use: sheet → key → text.</summary>
     private static Dictionary<string, Dictionary<string, string>> _texts = new();
+    private static LanguageCode _textsLanguage;
 
     public static void LogInfo(string message) => _instance?.Logger.LogInfo(message);
     public static void LogError(string message) => _instance?.Logger.LogError(message);
@@ -41,6 +42,7 @@ public class PharloomFishing : BaseUnityPlugin
     /// <summary>Reads the texts of the game's language, or the English ones when it has none.</summary>
     private static void LoadTexts()
     {
+        _textsLanguage = Language.CurrentLanguage();
         string json = ResourceUtil.LoadEmbeddedTextOrNull(ResourceUtil.LanguagesPath + Language.CurrentLanguage() + ".json")
                       ?? ResourceUtil.LoadEmbeddedTextOrNull(ResourceUtil.LanguagesPath + "EN.json");
         _texts = json == null ? new() : JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(json);
@@ -117,6 +119,7 @@ public class PharloomFishing : BaseUnityPlugin
     {
         private static bool Prefix(string key, string sheet, ref string __result)
         {
+            if (Language.CurrentLanguage() != _textsLanguage) LoadTexts();
             if (!_texts.TryGetValue(sheet ?? "", out var sheetTexts) || !sheetTexts.TryGetValue(key, out var text)) return true;
             __result = text;
             return false;

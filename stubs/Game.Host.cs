@@ -202,14 +202,15 @@ public static class GameHost
             var wall = Make(null, "gre_mid_wall_bound (9)");
             Make(wall.transform, "_0016_grey_", "_0017_grey_");
             Make(null, "_0039_grey_lumpy (57)", "_0039_grey_lumpy (58)", "greymoor_break_rags/long");
+            Water(55f, 75f, 3f);
             Make(null, "thread_memory").transform.position = new Vector3(68f, 6f, 0f);
             Make(null, "corpses_pilgrim_spinner_0009_1").transform.position = new Vector3(69f, 6f, 0f);
             var relic = ScriptableObject.CreateInstance<RelicItem>();
             relic.name = "Bone Record Greymoor_flooded_corridor";
+            if (PlayerData.instance.Relics.GetData(relic.name).IsCollected) return;
             var pickup = Add<CollectableItemPickup>(null, "Collectable Item Pickup");
             pickup.transform.position = new Vector3(70f, 6f, 0f);
             pickup.item = relic;
-            Water(55f, 75f, 3f);
         };
         SceneManager.scenes["Shellwood_pond"] = () => Water(10f, 25f, 3f);
     }

@@ -63,12 +63,17 @@ public class NPCControlBase : MonoBehaviour
 
     public void EndDialogue()
     {
-        InDialogue = false;
         OnEndDialogue();
         if (AutoCallEndAction) CallEndAction();
+        InDialogue = false;
     }
 
-    public void CallEndAction() => HeroController.instance.RegainControl();
+    /// <summary>Ends the talk: the hero moves again and the NPC can be talked to.</summary>
+    public void CallEndAction()
+    {
+        InDialogue = false;
+        HeroController.instance.RegainControl();
+    }
 }
 
 public static class HeroTalkAnimation
