@@ -57,12 +57,16 @@ while ((line = Console.ReadLine()) != null)
             break;
         case "lang": Language.SwitchLanguage(Enum.Parse<LanguageCode>(arg, true)); break;
         case "inventory": GameHost.Inventory.SetActive(!GameHost.Inventory.activeSelf); break;
-        case "pane": PlayerLoop.RunFrames(1); paneList.Show(arg); break;
+        case "pane":
+            GameHost.Inventory.SetActive(true);
+            PlayerLoop.RunFrames(1);
+            paneList.Show(arg);
+            break;
         case "map":
             GameHost.Inventory.SetActive(true);
             GameHost.Map.SetActive(true);
-            PlayerLoop.RunFrames(1);
             paneList.Show("Map");
+            PlayerLoop.RunFrames(1);
             GameHost.Map.GetComponent<GameMap>().PrintPins();
             paneList.Current?.GetComponent<InventoryMapManager>()?.PrintKeys();
             break;

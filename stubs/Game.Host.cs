@@ -51,6 +51,8 @@ public static class GameHost
     /// <summary>Builds the objects that live across rooms, as the game does at its start.</summary>
     public static void Boot()
     {
+        Language.Sheets["MainMenu"] = new() { ["INV_PANE_INVENTORY"] = "Inventory", ["INV_PANE_TOOLS"] = "Tools", ["INV_PANE_JOURNAL"] = "Journal", ["INV_PANE_MAP"] = "Map" };
+        Language.Sheets["Map"] = new() { ["KEY_BELL_BEAST"] = "Bell Beast" };
         var gm = Add<GameManager>(null, "_GameManager");
         GameManager.instance = gm;
         gm.gameCams = Make(null, "_GameCameras");
@@ -129,7 +131,7 @@ public static class GameHost
             "Text Desc", "Text Name", "Enemy Sprite", "Notes Desc", "divider", "divider (1)", "Arrow Up", "Arrow Down", "Gradient Top", "Gradient Bottom");
         Add<NestedFadeGroupSpriteRenderer>(j, "Light");
         journalManager.itemList = Make(j, "Enemy List Parent/Enemy List", typeof(InventoryItemGrid), typeof(ScrollView)).GetComponent<InventoryItemGrid>();
-        var entry = Add<JournalEntryItem>(journalManager.itemList.transform, "Journal Entry Template");
+        var entry = journalManager.templateItem = Add<JournalEntryItem>(journalManager.itemList.transform, "Journal Entry Template");
         entry.iconSprite = Add<SpriteRenderer>(entry.transform, "Icon");
         entry.emptyIcon = Make(entry.transform, "Empty Icon");
         entry.standardFrame = Make(entry.transform, "Frame", typeof(SpriteRenderer));

@@ -63,8 +63,8 @@ public class InventoryPaneList : MonoBehaviour
         Current = pane;
         pane.PaneStart();
         var manager = pane.GetComponent<InventoryItemManager>();
-        if (manager && !manager.CurrentSelected)
-            manager.SetSelected(manager.defaultSelectables.FirstOrDefault()
+        if (manager)
+            manager.SetSelected(manager.CurrentSelected ? manager.CurrentSelected : manager.defaultSelectables.FirstOrDefault()
                                 ?? pane.GetComponentsInChildren<InventoryItemGrid>().Select(g => g.GetFirst()).FirstOrDefault(i => i));
         Print();
     }
