@@ -38,7 +38,7 @@ public class JobTests
         Game.Scene("Greymoor_flooded_corridor");
         var relicPickup = HostObjects.FindAny<CollectableItemPickup>();
         Game.Goto(71f, 8f);
-        Assert.Null(Game.Hero.PromptedNpc);
+        Assert.False(Game.Hero.PromptedNpc);
         relicPickup.Collect();
         Assert.True(Game.RunUntil("Prompt shown: SPEAK"));
 
@@ -81,7 +81,7 @@ public class JobTests
         PlayerData.instance.Relics.GetData("Bone Record Greymoor_flooded_corridor").IsCollected = true;
         Game.Scene("Greymoor_flooded_corridor");
         Game.Goto(60f, 5f);
-        Assert.Null(Game.Hero.PromptedNpc);
+        Assert.False(Game.Hero.PromptedNpc);
 
         Game.WithKitInCrawRoom();
         Game.CatchOne();
@@ -105,6 +105,7 @@ public class JobTests
         Game.Frames();
         paneList.Show("Fishing Log");
         var manager = paneList.Current.GetComponent<FishingLogItemManager>();
+        manager.SetSelected(manager.logGrid.GetFirst());
 
         Assert.Equal(new[] { "Mossfin", "Silverscale" }, manager.logGrid.Items.Where(i => i.gameObject.activeSelf).Select(i => i.DisplayName));
         Assert.Equal(42, manager.collectableGrid.Items.Count);
