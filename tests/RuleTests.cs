@@ -68,7 +68,7 @@ public class RuleTests
         SaveManager.CurrentSlotData.LogEntries[fish].LargestCaught = 1f;
         while (!SaveManager.CurrentSlotData.IsInventoryFull())
             SaveManager.CurrentSlotData.Inventory.Add(new FishingLogCollectable(fish, 0f, false));
-        (_, _, record) = spot.CatchFish(new List<Fish> { fish }, false);
+        (_, _, record) = Spot("lanternfish").CatchFish(new List<Fish> { fish }, false);
         Assert.False(record);
         Assert.Equal(DataManager.MaxInventory, SaveManager.CurrentSlotData.Inventory.Count);
         Assert.Equal(2, SaveManager.CurrentSlotData.LogEntries[fish].NumCaught);
