@@ -80,6 +80,7 @@ public class CollectableItemPickup : MonoBehaviour
     /// <summary>The hero collects the pickup: the item is got and the pickup goes.</summary>
     public void Collect()
     {
+        Debug.Log($"Pickup collected: {(item as CollectableItem)?.displayName.ToString() ?? item?.name}");
         item?.Get();
         OnPickupEnd.Invoke();
         Destroy(gameObject);
