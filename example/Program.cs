@@ -21,7 +21,7 @@ Chainloader.LoadPlugin(Path.Combine(AppContext.BaseDirectory, "PharloomFishing.d
 PlayerLoop.RunFrames(1);
 
 var hero = HeroController.instance;
-var actions = GameManager.instance.inputHandler.inputActions;
+var input = GameManager.instance.inputHandler;
 var paneList = GameHost.Inventory.GetComponent<InventoryPaneList>();
 
 string line;
@@ -86,13 +86,11 @@ void Press(string action)
             paneList.Print();
             return;
         case "submit":
-            actions.MenuSubmit.WasPressed = true;
             manager?.SubmitButtonSelected();
+            input.Press(Platform.MenuActions.Submit);
             break;
-        case "cancel": actions.MenuCancel.WasPressed = true; break;
-        case "super": actions.MenuSuper.WasPressed = true; break;
+        case "cancel": input.Press(Platform.MenuActions.Cancel); break;
+        case "super": input.Press(Platform.MenuActions.Super); break;
     }
-    PlayerLoop.RunFrames(1);
-    actions.MenuSubmit.WasPressed = actions.MenuCancel.WasPressed = actions.MenuSuper.WasPressed = false;
     if (manager) paneList.Print();
 }

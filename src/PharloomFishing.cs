@@ -43,7 +43,7 @@ public class PharloomFishing : BaseUnityPlugin
     private static void LoadTexts()
     {
         _textsLanguage = Language.CurrentLanguage();
-        string json = ResourceUtil.LoadEmbeddedTextOrNull(ResourceUtil.LanguagesPath + Language.CurrentLanguage() + ".json")
+        string json = ResourceUtil.LoadEmbeddedTextOrNull(ResourceUtil.LanguagesPath + _textsLanguage + ".json")
                       ?? ResourceUtil.LoadEmbeddedTextOrNull(ResourceUtil.LanguagesPath + "EN.json");
         _texts = json == null ? new() : JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(json);
     }

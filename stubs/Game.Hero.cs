@@ -29,6 +29,16 @@ public class HeroActions : InControl.PlayerActionSet
 public class InputHandler : MonoBehaviour
 {
     public HeroActions inputActions = new();
+
+    /// <summary>The host presses a menu action: it reads as pressed for one frame.</summary>
+    public void Press(Platform.MenuActions action)
+    {
+        inputActions.MenuSubmit.WasPressed = action == Platform.MenuActions.Submit;
+        inputActions.MenuCancel.WasPressed = action == Platform.MenuActions.Cancel;
+        inputActions.MenuSuper.WasPressed = action == Platform.MenuActions.Super;
+        PlayerLoop.RunFrames(1);
+        inputActions.MenuSubmit.WasPressed = inputActions.MenuCancel.WasPressed = inputActions.MenuSuper.WasPressed = false;
+    }
 }
 
 public class AreaTitle : MonoBehaviour { }

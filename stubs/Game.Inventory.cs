@@ -82,7 +82,7 @@ public class InventoryPaneList : MonoBehaviour
         }
         var manager = Current.GetComponent<InventoryItemManager>();
         if (manager && manager.CurrentSelected) Debug.Log($"  Selected: {manager.CurrentSelected.name}");
-        foreach (var text in Current.GetComponentsInChildren<TextMeshPro>().Where(t => t.text.Length > 0 && t.gameObject.activeInHierarchy))
+        foreach (var text in Current.GetComponentsInChildren<TextMeshPro>().Where(t => t.text.Length > 0))
             Debug.Log($"  {text.name}: {text.text}");
     }
 }
@@ -279,6 +279,15 @@ public static class GameMapPinLayout
     {
         void ForceEvaluate();
     }
+
+    /// <summary>Shows a pin or legend key, then lets its gates hide it again; tells whether it shows.</summary>
+    public static bool Evaluate(GameObject item)
+    {
+        item.SetActive(true);
+        item.GetComponent<DeactivateIfPlayerdataFalse>()?.Evaluate();
+        foreach (var hook in item.GetComponents<IEvaluateHook>()) hook.ForceEvaluate();
+        return item.activeSelf;
+    }
 }
 
 public class GameMapScene : MonoBehaviour { }
@@ -298,9 +307,8 @@ public class GameMap : MonoBehaviour
     {
         foreach (var pin in GetComponentsInChildren<MapPin>(true))
         {
-            pin.gameObject.SetActive(true);
-            foreach (var hook in pin.GetComponents<GameMapPinLayout.IEvaluateHook>()) hook.ForceEvaluate();
-            Debug.Log($"Map pin: {pin.name} in {pin.parentScene.name} at {pin.transform.localPosition}: {(pin.gameObject.activeSelf ? "shown" : "hidden")}");
+            bool shown = GameMapPinLayout.Evaluate(pin.gameObject);
+            Debug.Log($"Map pin: {pin.name} in {pin.parentScene.name} at {pin.transform.localPosition}: {(shown ? "shown" : "hidden")}");
         }
     }
 }
@@ -315,11 +323,9 @@ public class InventoryMapManager : MonoBehaviour
     {
         foreach (Transform key in transform.Find("Map Key/Keys"))
         {
-            key.gameObject.SetActive(true);
-            key.GetComponent<DeactivateIfPlayerdataFalse>()?.Evaluate();
-            foreach (var hook in key.GetComponents<GameMapPinLayout.IEvaluateHook>()) hook.ForceEvaluate();
+            bool shown = GameMapPinLayout.Evaluate(key.gameObject);
             var text = key.GetComponentInChildren<SetTextMeshProGameText>();
-            Debug.Log($"Map key: {(text ? text.Text.ToString() : key.name)}: {(key.gameObject.activeSelf ? "shown" : "hidden")}");
+            Debug.Log($"Map key: {(text ? text.Text.ToString() : key.name)}: {(shown ? "shown" : "hidden")}");
         }
     }
 }

@@ -39,7 +39,6 @@ public static class Game
     }
 
     public static void Frames(int n = 1) => PlayerLoop.RunFrames(n);
-    public static void Seconds(float s) => PlayerLoop.RunSeconds(s);
 
     public static void Scene(string name)
     {
@@ -60,15 +59,7 @@ public static class Game
         Frames();
     }
 
-    public static void Press(Platform.MenuActions action)
-    {
-        var actions = GameManager.instance.inputHandler.inputActions;
-        actions.MenuSuper.WasPressed = action == Platform.MenuActions.Super;
-        actions.MenuCancel.WasPressed = action == Platform.MenuActions.Cancel;
-        actions.MenuSubmit.WasPressed = action == Platform.MenuActions.Submit;
-        Frames();
-        actions.MenuSuper.WasPressed = actions.MenuCancel.WasPressed = actions.MenuSubmit.WasPressed = false;
-    }
+    public static void Press(Platform.MenuActions action) => GameManager.instance.inputHandler.Press(action);
 
     /// <summary>Runs frames until a log line holds the text (at most the given seconds).</summary>
     public static bool RunUntil(string text, float seconds = 20f)
