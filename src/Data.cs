@@ -224,9 +224,9 @@ public class FishingSpot
         if (_lastFishCaught != null && !availableFishes.Contains(_lastFishCaught))
             _lastFishCaught = null;
 
-        // After a previous catch, half the time that fish is left out of this roll. If it was
-        // Common, the LastCommon weights are used.
-        var tryAgain = _lastFishCaught != null && Random.value > 0.5f;
+        // After a previous catch, half the time that fish is left out of this roll while another
+        // fish is available. If it was Common, the LastCommon weights are used.
+        var tryAgain = _lastFishCaught != null && Random.value > 0.5f && availableFishes.Any(fish => fish != _lastFishCaught);
         var fishes = tryAgain && _lastFishCaught != null
             ? availableFishes.Where(fish => fish != _lastFishCaught).ToList()
             : availableFishes;

@@ -110,9 +110,10 @@ public static class ResourceUtil
 		}
 
 		i += 8;
-		// Two bytes per sample, and a stereo frame holds two samples, so 8000 remaining bytes give
-		// 4000 samples and 2000 frames.
-		dataLength = (streamBytes.Length - i) / 2;
+		// The data chunk's size field gives the audio bytes; chunks after them are not read. Two
+		// bytes per sample, and a stereo frame holds two samples, so 8000 data bytes give 4000
+		// samples and 2000 frames; bytes past the last whole frame are left out.
+		dataLength = BytesToInt(streamBytes, i - 4) / 2;
 
 		if (channels == 2) dataLength /= 2;
 
@@ -122,7 +123,7 @@ public static class ResourceUtil
 		int idx = 0;
 		// Samples are stored interleaved left then right; they are split here and interleaved
 		// again below because AudioClip.SetData expects interleaved channels.
-		while (i < streamBytes.Length)
+		while (idx < dataLength)
 		{
 			left[idx] = BytesToFloat(streamBytes[i], streamBytes[i + 1]);
 			i += 2;

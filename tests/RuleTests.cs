@@ -53,6 +53,9 @@ public class RuleTests
         Assert.DoesNotContain(DataManager.Fishes["voidcarp"], caught);
         Assert.Contains(common, caught);
         Assert.Equal(250, SaveManager.CurrentSlotData.LogEntries[rare].NumCaught + SaveManager.CurrentSlotData.LogEntries[common].NumCaught);
+        // A spot with one available fish gives it again, also when the roll would leave the last catch out.
+        var single = Spot("mossfin");
+        for (var i = 0; i < 20; i++) Assert.Equal(common, single.CatchFish(new List<Fish> { common }, false).Item1);
     }
 
     [Fact]
@@ -90,6 +93,7 @@ public class RuleTests
     [Fact]
     public void ResourceUtil_ReadsEmbeddedWav_AndFailsOnMissingResource()
     {
+        // quick_catch.wav holds 4 samples and a LIST chunk after them, which is not audio.
         var clip = ResourceUtil.LoadEmbeddedAudioClip("quick_catch");
         Assert.Equal(1, clip.channels);
         Assert.Equal(8000, clip.frequency);
