@@ -55,8 +55,8 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
     {
         // There are always 42 slots. With 5 caught fish, indexes 0 to 4 hold them and 5 to 41 stay
         // null and become empty slots; fish past the 42nd are not shown.
-        var inventory = new FishingLogCollectable[42];
-        for (int i = 0, loopTo = Mathf.Min(SaveManager.CurrentSlotData.Inventory.Count, 42); i < loopTo; i++)
+        var inventory = new FishingLogCollectable[DataManager.MaxInventory];
+        for (int i = 0; i < Mathf.Min(SaveManager.CurrentSlotData.Inventory.Count, DataManager.MaxInventory); i++)
         {
             inventory[i] = SaveManager.CurrentSlotData.Inventory[i];
         }
@@ -147,19 +147,19 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
         FishingLogCollectable[] collectableList = GetInventory();
         // GetInventory always returns 42 slots, so this is 42 after the first clear and normally 0
         // on later rebuilds, when those slots are reused.
-        var num = collectableList.Length - itemList.Count;
-        while (num > 0)
+        var itemsToAdd = collectableList.Length - itemList.Count;
+        while (itemsToAdd > 0)
         {
             FishingLogCollectableItem item = Instantiate(collectableTemplate, collectableGrid.transform);
             itemList.Add(item);
-            num--;
+            itemsToAdd--;
         }
-        while (num < 0)
+        while (itemsToAdd < 0)
         {
             FishingLogCollectableItem item = itemList.Last();
             item.gameObject.SetActive(false);
             itemList.Remove(item);
-            num++;
+            itemsToAdd++;
         }
         for (var i = 0; i < collectableList.Length; i++)
         {
@@ -197,14 +197,14 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
 
         // Catch slots show a lock or unlock prompt, hidden on empty slots, while log entries show
         // the next prompt.
-        if (selectable is FishingLogCollectableItem i2)
+        if (selectable is FishingLogCollectableItem collectableItem)
         {
-            controlText.text = (LocalisedString)(i2.locked ? new LocalisedString("UI", "CTRL_UNLOCK") : new LocalisedString("UI", "CTRL_LOCK"));
-            controlText.transform.parent.gameObject.SetActive(i2.fish != null);
+            controlText.text = collectableItem.locked ? new LocalisedString("UI", "CTRL_UNLOCK") : new LocalisedString("UI", "CTRL_LOCK");
+            controlText.transform.parent.gameObject.SetActive(collectableItem.fish != null);
         }
         else
         {
-            controlText.text = (LocalisedString)new LocalisedString("UI", "CTRL_NEXT");
+            controlText.text = new LocalisedString("UI", "CTRL_NEXT");
             controlText.transform.parent.gameObject.SetActive(true);
         }
 
@@ -217,7 +217,7 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
 
         descriptionSpriteRenderer.gameObject.SetActive(true);
         descriptionSpriteRenderer.sprite = item.fish.FishSprite;
-        rarityText.text = (LocalisedString)new LocalisedString("UI", $"RARITY_{item.fish.Rarity.ToString().ToUpper()}");
+        rarityText.text = new LocalisedString("UI", $"RARITY_{item.fish.Rarity.ToString().ToUpper()}");
         rarityText.color = item.fish.GetRarityColor();
 
         var numCaught = new LocalisedString("UI", "FISH_NUM_CAUGHT");
@@ -227,10 +227,10 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
         // fish in DataManager.Fishes. A catch slot therefore shows the fish's totals and record,
         // not its own weight.
         FishingLogEntry entry = SaveManager.CurrentSlotData.LogEntries[item.fish];
-        numCaughtText.text = string.Format(numCaught, entry.NumCaught) ?? "";
+        numCaughtText.text = string.Format(numCaught, entry.NumCaught);
 
         Color color = entry.LargestCaught >= 1.0 ? GlobalSettings.UI.MaxItemsTextColor : Color.white;
-        largestCaughtText.text = string.Format(largestCaught, entry.Fish.GetWeightText(entry.LargestCaught), ColorUtility.ToHtmlStringRGB(color)) ?? "";
+        largestCaughtText.text = string.Format(largestCaught, entry.Fish.GetWeightText(entry.LargestCaught), ColorUtility.ToHtmlStringRGB(color));
     }
 
     public override bool SubmitButtonSelected()
@@ -289,12 +289,12 @@ public class FishingLogItemManager : InventoryItemManager, IInventoryPaneAvailab
         if (item.locked)
         {
             lockAudioEvent.SpawnAndPlayOneShot(GlobalSettings.Audio.DefaultUIAudioSourcePrefab, transform.position);
-            controlText.text = (LocalisedString)new LocalisedString("UI", "CTRL_UNLOCK");
+            controlText.text = new LocalisedString("UI", "CTRL_UNLOCK");
         }
         else
         {
             unlockAudioEvent.SpawnAndPlayOneShot(GlobalSettings.Audio.DefaultUIAudioSourcePrefab, transform.position);
-            controlText.text = (LocalisedString)new LocalisedString("UI", "CTRL_LOCK");
+            controlText.text = new LocalisedString("UI", "CTRL_LOCK");
         }
     }
 }

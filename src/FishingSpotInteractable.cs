@@ -286,7 +286,7 @@ public class FishingSpotInteractable : NPCControlBase
             // After 10 windows without a quick catch the leeway is 0.075, so this window lasts
             // 0.245 s. The 0.55 s cap is reached after 51 windows, since 0.17 + 51 × 0.0075 =
             // 0.5525.
-            float quickCatchWindow = Mathf.Min(0.17f + _quickCatchLeeway, 0.55f);
+            float quickCatchWindow = Mathf.Min(DataManager.BaseQuickCatchWindow + _quickCatchLeeway, DataManager.CatchWindow);
             yield return new WaitForSeconds(quickCatchWindow);
             
             _isQuickCatch = false;
