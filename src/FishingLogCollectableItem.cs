@@ -136,7 +136,7 @@ public class FishingLogCollectableItem : FishingLogItemBase
             lockIndicator.transform.localScale = _fadeInScale;
             _doJitter = true;
             StartCoroutine(StopJitter());
-        };
+        }
         
         _fadeGroup.FadeTo(locked ? 1 : 0, fade, null, true);
         lockIndicator.transform.ScaleTo(this, locked ? _fullScale : _fadeOutScale, fade);

@@ -34,9 +34,8 @@ public class FishingLogEntryItem : FishingLogItemBase
     {
         _entry = entry;
 
-        var f = entry.Fish;
-        fish = f;
-        name = $"Log Entry ({f.Name})";
+        fish = entry.Fish;
+        name = $"Log Entry ({fish.Name})";
         
         isNew = _entry.NumCaught > 0 && !_entry.HasSeenEntry;
 
@@ -44,8 +43,8 @@ public class FishingLogEntryItem : FishingLogItemBase
         fishIcon.gameObject.SetActive(_entry.NumCaught > 0);
         frame.gameObject.SetActive(_entry.NumCaught > 0);
         mask.SetActive(_entry.NumCaught > 0);
-        fishIcon.sprite = f.LogSprite;
-        frame.color = f.GetRarityColor();
+        fishIcon.sprite = fish.LogSprite;
+        frame.color = fish.GetRarityColor();
         base.UpdateDisplay();
     }
 }

@@ -62,9 +62,9 @@ public static class FishingSpotHelper
         // The probe starts 2.5 units ahead of the spot and casts 5 units down, on the Water
         // Surface layer only. The spot needs water within that range, because the hit supplies
         // both the ripple position and the SurfaceWaterRegion.
-        Vector3 profileOrigin = spotObject.transform.position + new Vector3(2.5f * direction, 0f, 0f);
+        Vector3 probeOrigin = spotObject.transform.position + new Vector3(2.5f * direction, 0f, 0f);
         RaycastHit2D hit = Physics2D.Raycast(
-            profileOrigin,
+            probeOrigin,
             Vector2.down,
             5f,
             1 << LayerMask.NameToLayer("Water Surface"));
@@ -72,7 +72,7 @@ public static class FishingSpotHelper
         GameObject rippleObject = new GameObject("Ripple");
         // The probe-to-water distance is mapped from 1.6–3 onto 0–0.35, clamped at both ends. For
         // example, 2.3 units gives 0.5 × 0.35 = 0.175, and anything under 1.6 gives 0.
-        float alpha = Mathf.Lerp(0f, 0.35f, Mathf.InverseLerp(1.6f, 3f, Vector2.Distance(profileOrigin, hit.point)));
+        float animationOffset = Mathf.Lerp(0f, 0.35f, Mathf.InverseLerp(1.6f, 3f, Vector2.Distance(probeOrigin, hit.point)));
         // 0.006 puts it one step of water layering in front of the plane
         rippleObject.transform.SetParent(spotObject.transform);
         // X comes straight from the hit; RippleOffset adjusts only y and z.
@@ -81,11 +81,11 @@ public static class FishingSpotHelper
             hit.point.y + fishingSpot.RippleOffset.y,
             0.006f + fishingSpot.RippleOffset.z);
         
-        SpriteRenderer spriteRenderer = rippleObject.AddComponent<SpriteRenderer>();
+        rippleObject.AddComponent<SpriteRenderer>();
 
         // Initialize runs here, before Unity calls the component's Start, which needs the ripple
         // transform.
-        interactable.Initialize(fishingSpot, hit.collider.gameObject.GetComponentInParent<SurfaceWaterRegion>(), rippleObject.transform, alpha);
+        interactable.Initialize(fishingSpot, hit.collider.gameObject.GetComponentInParent<SurfaceWaterRegion>(), rippleObject.transform, animationOffset);
     }
 
     public static void MakeFishingSpotPin(GameMap gameMap, FishingSpot fishingSpot)
