@@ -219,7 +219,7 @@ public class CrawNPC : NPCControlBase
         animator.Play(heroAnim.GetClip("Collect Normal 1"));
         yield return new WaitForSeconds(0.25f);
 
-        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _placeFishClip, transform.position, randomStart: 1f, randomEnd: 1f);
+        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _placeFishClip, transform.position, pitchMin: 1f, pitchMax: 1f);
         yield return new WaitForSeconds(0.75f);
         yield return StartCoroutine(animator.PlayAnimWait(heroAnim.GetClip("Collect Normal 3")));
         HeroTalkAnimation.PlayLookAnimation(HeroTalkAnimation.AnimationTypes.Down);
@@ -240,7 +240,7 @@ public class CrawNPC : NPCControlBase
 
         FSMUtility.SendEventToGameObject(roarEmitter, "START");
         FSMUtility.SendEventToGameObject(_hc.gameObject, "ROAR ENTER FORCED");
-        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _roarClip, transform.position, randomStart: 1f, randomEnd: 1f);
+        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _roarClip, transform.position, pitchMin: 1f, pitchMax: 1f);
         yield return new WaitForSeconds(2f);
 
         FSMUtility.SendEventToGameObject(roarEmitter, "END");
@@ -262,7 +262,7 @@ public class CrawNPC : NPCControlBase
         // animation.
         DialogueBox.EndConversation(false);
 
-        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _giveKitClip, transform.position, randomStart: 1f, randomEnd: 1f);
+        ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, _giveKitClip, transform.position, pitchMin: 1f, pitchMax: 1f);
         yield return PlayGiveKitAnimation();
 
         // The collider stays off for the two seconds the kit pickup is flinging out.
@@ -317,7 +317,7 @@ public class CrawNPC : NPCControlBase
 
             // This runs once, right after frame 0's wait. The sound and the peck overlay start
             // together while the loop goes on; the peck coroutine is not awaited.
-            ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, bigEat ? _eatBigClip : _eatSmallClip, transform.position, randomStart: 1f, randomEnd: 1f);
+            ResourceUtil.SetAndSpawnOneShot(_crawAudioEvent, bigEat ? _eatBigClip : _eatSmallClip, transform.position, pitchMin: 1f, pitchMax: 1f);
             StartCoroutine(PlayPeckAnimation());
         }
 

@@ -36,7 +36,7 @@ public static class CrawNPCHelper
         GameObject pickup = GameObject.Find("Collectable Item Pickup");
         // Stays true only when the relic is already collected; it is passed to Initialize and
         // decides whether the trigger starts disabled.
-        bool matchesPdVar = true;
+        bool isRelicCollected = true;
         
         // Record available before scene transition
         if (PlayerData.instance.Relics.GetData("Bone Record Greymoor_flooded_corridor").IsCollected)
@@ -51,7 +51,7 @@ public static class CrawNPCHelper
             record?.transform.Translate(-1.5f, 0, 0);
             corpses?.transform.Translate(-1.5f, -0.1f, 0);
             pickup?.transform.Translate(-1.5f, 0, 0);
-            matchesPdVar = false;
+            isRelicCollected = false;
         }
         
         // Remove venting
@@ -121,7 +121,7 @@ public static class CrawNPCHelper
         
         // When the relic was not yet collected, the trigger starts disabled and the pickup's end
         // event is hooked to DoRoar.
-        if (!matchesPdVar)
+        if (!isRelicCollected)
         {
             boxCollider2D.enabled = false;
             CollectableItemPickup collectableItemPickup = pickup?.GetComponent<CollectableItemPickup>();
@@ -129,6 +129,6 @@ public static class CrawNPCHelper
             if (collectableItemPickup != null) collectableItemPickup.OnPickupEnd.AddListener(npc.DoRoar);
         }
 
-        npc.Initialize(matchesPdVar, boxCollider2D, crawRenderer, peckRenderer, roar.transform);
+        npc.Initialize(isRelicCollected, boxCollider2D, crawRenderer, peckRenderer, roar.transform);
     }
 }

@@ -162,11 +162,11 @@ public static class ResourceUtil
 	/// it was.
 	/// </summary>
 	public static void SetAndSpawnOneShot(this AudioEvent audioEvent, AudioClip clip, Vector3 position,
-		float randomStart = 1f, float randomEnd = 1f)
+		float pitchMin = 1f, float pitchMax = 1f)
 	{
 		audioEvent.Clip = clip;
-		audioEvent.PitchMin = randomStart;
-		audioEvent.PitchMax = randomEnd;
+		audioEvent.PitchMin = pitchMin;
+		audioEvent.PitchMax = pitchMax;
 		audioEvent.SpawnAndPlayOneShot(position, null);
 	}
 

@@ -90,8 +90,8 @@ public static class SaveManager
             HasSeenFishingKit = data.HasSeenFishingKit,
             HasFishingSpotPins = data.HasFishingSpotPins,
             CrawState = data.CrawState,
-            Inventory = data.InventoryData.Where(data => DataManager.Fishes.ContainsKey(data.ID))
-                .Select(data => new FishingLogCollectable(DataManager.Fishes[data.ID], data.Weight, data.Locked)).ToList(),
+            Inventory = data.InventoryData.Where(fishItem => DataManager.Fishes.ContainsKey(fishItem.ID))
+                .Select(fishItem => new FishingLogCollectable(DataManager.Fishes[fishItem.ID], fishItem.Weight, fishItem.Locked)).ToList(),
             LogEntries = DataManager.Fishes.ToDictionary(kvp => kvp.Value, kvp => data.LogData.TryGetValue(kvp.Key, out var value) 
                 ? new FishingLogEntry(kvp.Value, value.NumCaught, value.NumFed, value.LargestCaught, value.HasSeenEntry)
                 : new FishingLogEntry(kvp.Value)
