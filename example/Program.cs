@@ -1,4 +1,4 @@
-// The start: plays the host's part. It boots the stand-in game, has the stand-in BepInEx loader
+// Plays the host's part: it boots the stand-in game, has the stand-in BepInEx loader
 // load the plug-in from the built mod assembly, then turns each line of standard input into a
 // player action and runs the game's frames. Settings: GAME_SAVE_DIR (save folder) and
 // UNITY_RANDOM_SEED (Random seed), or the command-line options --save-dir and --seed.

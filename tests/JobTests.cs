@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PharloomFishing.Tests;
 
-/// <summary>One test a job, through the stand-in game with the plug-in loaded.</summary>
+/// <summary>One test per feature, through the stand-in game with the plug-in loaded.</summary>
 public class JobTests
 {
     [Fact]
